@@ -77,6 +77,16 @@ public enum effectSound
     max
 };
 
+public enum itemIndex
+{
+    reflect,
+    slow,
+    darkness,
+    coin,
+    superslow,
+    max
+};
+
 public enum noticeIndex
 {
     NONE = 0,

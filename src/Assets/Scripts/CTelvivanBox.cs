@@ -30,7 +30,7 @@ public class CTelvivanBox : MonoBehaviour
     }
 
     public void SetShow() {
-        if (Config.inst.m_cMain.m_curGameState != gameState.start)
+        if (Config.inst.m_cMain.m_curGameState != gameState.wait)
             return;
 
         m_objBox.SetActive(!m_objBox.activeSelf);

@@ -100,7 +100,7 @@ public class Config : MonoBehaviour
             return;
 
         if (_isPlay) {
-            m_audioEffect.clip = m_audioClipEffect[_index == effectSound.pop 
+            m_audioEffect.clip = m_audioClipEffect[_index == effectSound.attack 
                 ? UnityEngine.Random.Range(0, 3) : (int)_index];
             m_audioEffect.Play();
         }
@@ -219,7 +219,7 @@ public class Config : MonoBehaviour
     }
 
     public void onButtonBlog() {
-        if (m_cMain.m_curGameState != gameState.start)   return;
+        if (m_cMain.m_curGameState != gameState.wait)   return;
 
         Application.OpenURL("https://blog.example/devlog/1");
     }

@@ -1,0 +1,7 @@
+using Xunit;
+
+public class GameTests
+{
+    [Fact]
+    public void Placeholder() { }
+}
