@@ -99,6 +99,7 @@ public class CAuthing : MonoBehaviour
 
             if (id.Length > 0)
             {
+                m_LoginBox.SetActive(true);
                 m_textInput[(int)boxIndex.id + 3].text = id;
                 m_textInput[(int)boxIndex.password + 3].text = pw;
 
@@ -168,6 +169,7 @@ public class CAuthing : MonoBehaviour
         {
             if (e == null)
             {
+                Config.inst.m_playerInfo.userName = _id;
                 Config.inst.setPlayerPrefabs(ppIndex.id, _id);
                 Config.inst.setPlayerPrefabs(ppIndex.password, _password);
                 Config.inst.setPlayerPrefabs(ppIndex.playerName, NCMBUser.CurrentUser[nsIndex.PlayerName.ToString()].ToString());
@@ -185,7 +187,7 @@ public class CAuthing : MonoBehaviour
                 else
                 {
                     NCMBUser.CurrentUser[nsIndex.History.ToString()] = Config.inst.m_playerInfo.scoreHistory;
-                    NCMBUser.CurrentUser[nsIndex.VersionIndex.ToString()] = version;
+                    NCMBUser.CurrentUser[nsIndex.VersionIndex.ToString()] = Config.inst._versionIndex;
                     NCMBUser.CurrentUser[nsIndex.Record.ToString()] = -1;
                     NCMBUser.CurrentUser.Save();
                     Config.inst.setPlayerPrefabs(ppIndex.record, -1);
@@ -319,7 +321,7 @@ public class CAuthing : MonoBehaviour
         m_keyboard.m_textKeyboard = m_textNicknameChange;
     }
 
-    void SetNickname()
+    public void SetNickname()
     {
         gameObject.SetActive(false);
         Config.inst.m_cMain.m_GameButtonBox.SetActive(true);
@@ -341,7 +343,7 @@ public class CAuthing : MonoBehaviour
     void playerDataNicknameChange(string _prevName)
     {
         NCMBQuery<NCMBObject> query = new NCMBQuery<NCMBObject>(nsIndex.PlayerData.ToString());
-        query.WhereEqualTo(nsIndex.userName.ToString(), _prevName);
+        query.WhereEqualTo(nsIndex.userName.ToString(), Config.inst.m_playerInfo.userName);
         query.Find((List<NCMBObject> list, NCMBException e) =>
         {
             if (e == null)

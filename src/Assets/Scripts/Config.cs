@@ -144,13 +144,12 @@ public class Config : MonoBehaviour
         NCMBObject obj = new NCMBObject(nsIndex.PlayerData.ToString());
         obj[nsIndex.userName.ToString()] = m_playerInfo.userName;
         obj[nsIndex.PlayerName.ToString()] = m_playerInfo.playerName;
-        obj[nsIndex.Record.ToString()] = -1;
-        obj[nsIndex.Point.ToString()] = -1;
+        obj[nsIndex.VersionIndex.ToString()] = _versionIndex;
+        obj[nsIndex.Record.ToString()] = m_playerInfo.record;
+        obj[nsIndex.Point.ToString()] = m_playerInfo.point;
         obj.SaveAsync((NCMBException ee) =>
         {
-            if (ee == null)
-                SaveRecord();
-            else
+            if (ee != null)
                 CreatePlayerData();
         });
     }
@@ -189,7 +188,7 @@ public class Config : MonoBehaviour
         
         query = new NCMBQuery<NCMBObject>(nsIndex.PlayerData.ToString());
         query.WhereEqualTo(nsIndex.VersionIndex.ToString(), _versionIndex);
-        query.AddDescendingOrder(nsIndex.Point.ToString());
+        query.AddDescendingOrder(m_cRankingScroll._isListPoint ? nsIndex.Point.ToString() : nsIndex.Record.ToString());
         query.Limit = 50;
         query.FindAsync((List<NCMBObject> list, NCMBException e) =>
         {
@@ -202,6 +201,7 @@ public class Config : MonoBehaviour
                     m_cRankingScroll.addRanker(i, list[i][nsIndex.PlayerName.ToString()].ToString(),
                     int.Parse(list[i][nsIndex.Point.ToString()].ToString()), int.Parse(list[i][nsIndex.Record.ToString()].ToString()));
                 }  
+                m_cRankingScroll.addRankerEnd(list.Count);
             }
         });
     }
