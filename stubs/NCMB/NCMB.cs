@@ -92,27 +92,20 @@ namespace NCMB
     public class NCMBQuery<T> where T : NCMBObject
     {
         readonly string m_className;
-        readonly List<Func<object, bool>> m_where = new List<Func<object, bool>>();
-        readonly List<string> m_keys = new List<string>();
+        readonly List<(string, Func<object, bool>)> m_where = new List<(string, Func<object, bool>)>();
         string m_descending;
 
         public NCMBQuery(string className) { m_className = className; }
         public int Limit { get; set; }
 
-        public void WhereEqualTo(string key, object value) { Where(key, v => v == null ? value == null : NCMBStore.Compare(v, value) == 0); }
-        public void WhereGreaterThan(string key, object value) { Where(key, v => v != null && NCMBStore.Compare(v, value) > 0); }
+        public void WhereEqualTo(string key, object value) { m_where.Add((key, v => v == null ? value == null : NCMBStore.Compare(v, value) == 0)); }
+        public void WhereGreaterThan(string key, object value) { m_where.Add((key, v => v != null && NCMBStore.Compare(v, value) > 0)); }
         public void AddDescendingOrder(string key) { m_descending = key; }
-
-        void Where(string key, Func<object, bool> test)
-        {
-            m_keys.Add(key);
-            m_where.Add(test);
-        }
 
         public void FindAsync(NCMBQueryCallback<T> callback)
         {
             IEnumerable<NCMBObject> rows = NCMBStore.Rows(m_className).OfType<JsonObject>().Select(r => NCMBStore.Load(new NCMBObject(m_className), r))
-                .Where(o => m_keys.Select((k, i) => m_where[i](o.m_fields.GetValueOrDefault(k))).All(b => b)).ToList();
+                .Where(o => m_where.All(w => w.Item2(o.m_fields.GetValueOrDefault(w.Item1)))).ToList();
             if (m_descending != null)
                 rows = rows.OrderByDescending(o => o.m_fields.GetValueOrDefault(m_descending), Comparer<object>.Create(NCMBStore.Compare));
             if (Limit > 0)
