@@ -45,6 +45,8 @@ public sealed class GameTests : IDisposable
     static string Keys(string s) { return string.Concat(s.Select(c => "click CKeyboard.onKeyInput " + c + "\n")); }
     static readonly string SignUp = Keys("alice") + "click CAuthing.onSelectBox 1\n" + Keys("pw12") + "click CAuthing.onSelectBox 2\n" + Keys("aly") + "click CAuthing.onSighUp\nwait 0.1\n";
     const string LogIn = "click CAuthing.onLogin\nwait 0.1\n";
+    // A later start finds the id but not the password, which is typed again.
+    static readonly string Relogin = "click CAuthing.onSelectBox 1\n" + Keys("pw12") + LogIn;
     const string Start = "click CMainNetwork.SetStartPlay\nclick CTutorial.SetCloseTutorial 0\n";
     const string Round = "click CMainNetwork.SetStartPlay\nwait 15\nshow\n";
     const string Ranking = "click CRankingScroll.onShow true\nwait 0.1\nshow\nclick CRankingScroll.onShow false\n";
@@ -59,6 +61,7 @@ public sealed class GameTests : IDisposable
         Assert.DoesNotContain("SignUpBox", screens[1]);
         Assert.Contains("LoginBox", screens[1]);
         Assert.Equal(new[] { "alice", "pw12" }, Texts(screens[1], "Input"));
+        Assert.DoesNotContain("pw12", File.ReadAllText(Path.Combine(m_dir, "PlayerPrefs.json")));
     }
 
     [Fact]
@@ -79,9 +82,11 @@ public sealed class GameTests : IDisposable
         Assert.Contains("Lobby", screen);
         Assert.DoesNotContain("AuthBox", screen);
         Assert.Equal("aly", Text(screen, "PlayerName"));
-        screen = Screens(Run("wait 0.1\nshow\n"))[0];
-        Assert.Contains("LoginBox", screen);
-        Assert.Equal(new[] { "alice", "pw12" }, Texts(screen, "Input"));
+        Assert.DoesNotContain("pw12", File.ReadAllText(Path.Combine(m_dir, "PlayerPrefs.json")));
+        string[] screens = Screens(Run("wait 0.1\nshow\n" + Relogin + "show\n"));
+        Assert.Contains("LoginBox", screens[0]);
+        Assert.Equal(new[] { "alice", "" }, Texts(screens[0], "Input"));
+        Assert.Contains("Lobby", screens[1]);
     }
 
     [Fact]
@@ -91,12 +96,12 @@ public sealed class GameTests : IDisposable
         Assert.Equal("Wrong id or password.", Text(screen, "Warning"));
         Assert.DoesNotContain("Lobby", screen);
 
-        Run(LogIn + Start + "wait 15\n");
+        Run(Relogin + Start + "wait 15\n");
         Edit("ncmb.json", json => json["ServerData"][0]["VersionIndex"] = 2);
-        string[] screens = Screens(Run(LogIn + "show\n" + Round));
+        string[] screens = Screens(Run(Relogin + "show\n" + Round));
         Assert.Equal("", Text(screens[0], "Record"));
         string score = Text(screens[1], "Score");
-        screen = Screens(Run(LogIn + Ranking))[0];
+        screen = Screens(Run(Relogin + Ranking))[0];
         Assert.Equal(score, Text(screen, "MyHistory"));
     }
 
@@ -135,7 +140,7 @@ public sealed class GameTests : IDisposable
         Assert.Equal("GAME OVER", Text(screens[0], "Countdown"));
         Assert.Contains("Lobby", screens[1]);
         Assert.Equal("", Text(screens[1], "Record"));
-        string screen = Screens(Run(LogIn + "click CMainNetwork.SetStartPlay\nwait 20\nfocus false\nshow\n", "m_isImmortal=true"))[0];
+        string screen = Screens(Run(Relogin + "click CMainNetwork.SetStartPlay\nwait 20\nfocus false\nshow\n", "m_isImmortal=true"))[0];
         Assert.Equal("", Text(screen, "Countdown"));
         Assert.Contains("Player @", screen);
         Assert.True(int.Parse(Text(screen, "Score")) >= 150);
@@ -164,6 +169,12 @@ public sealed class GameTests : IDisposable
         Assert.Equal("4", Text(screens[5], "BuffTimer"));
         Assert.Contains("MousePointer", screens[5]);
         Assert.Equal("", Text(screens[6], "BuffTimer"));
+
+        // A reflected attack turns towards the mirror of its start across the hit point, not back the way it came.
+        screens = Screens(Run(Relogin + Start + "wait 4.1\nclick CMainNetwork.SetStopGameServer\nclick CMainNetwork.RecvAttack -100 200\n"
+            + "click CMainNetwork.RecvSetAttackReflect 150 33\nshow\nshow\n", "m_isImmortal=true"));
+        int[] ys = screens.Select(s => int.Parse(Regex.Match(s, @"CreatureAttack @-?\d+,(-?\d+)").Groups[1].Value)).ToArray();
+        Assert.True(ys[1] > ys[0]);
     }
 
     [Fact]
@@ -217,7 +228,7 @@ public sealed class GameTests : IDisposable
         Assert.Equal("zoe", Text(screens[11], "PlayerName"));
         Assert.Equal("Nickname has been changed", Text(screens[11], "NoticeText"));
         Assert.Contains("Name \"zoe\"", screens[12]);
-        Assert.Equal("zoe", Text(Screens(Run(LogIn + "show\n"))[0], "PlayerName"));
+        Assert.Equal("zoe", Text(Screens(Run(Relogin + "show\n"))[0], "PlayerName"));
     }
 
     [Fact]
@@ -273,7 +284,7 @@ public sealed class GameTests : IDisposable
         foreach (int days in new[] { 0, -2 })
         {
             Edit("PlayerPrefs.json", json => { json["playcount"] = "4"; json["skipAD"] = DateTime.Now.AddDays(days).ToString(CultureInfo.InvariantCulture); });
-            string output = Run(LogIn + "click CMainNetwork.SetStartPlay\nshow\nclick CMainNetwork.SetStartPlay\nshow\n");
+            string output = Run(Relogin + "click CMainNetwork.SetStartPlay\nshow\nclick CMainNetwork.SetStartPlay\nshow\n");
             string[] screens = Screens(output);
             Assert.Equal(days < 0, output.Contains("[ad shown] ads_video"));
             Assert.Equal(days < 0 ? "" : "3", Text(screens[0], "Countdown"));

@@ -77,7 +77,10 @@ public class CAuthing : MonoBehaviour
             {
                 _getserverdatacount++;
                 if (_getserverdatacount == 4)
+                {
                     Config.inst.m_isServerConnect = false; // dev
+                    SetShowLoginOpen();
+                }
                 else
                     GetServerData();
             }
@@ -171,7 +174,7 @@ public class CAuthing : MonoBehaviour
             {
                 Config.inst.m_playerInfo.userName = _id;
                 Config.inst.setPlayerPrefabs(ppIndex.id, _id);
-                Config.inst.setPlayerPrefabs(ppIndex.password, _password);
+                Config.inst.setPlayerPrefabs(ppIndex.password, string.Empty);
                 Config.inst.setPlayerPrefabs(ppIndex.playerName, NCMBUser.CurrentUser[nsIndex.PlayerName.ToString()].ToString());
 
                 int version = int.Parse(NCMBUser.CurrentUser[nsIndex.VersionIndex.ToString()].ToString());
@@ -268,10 +271,11 @@ public class CAuthing : MonoBehaviour
             if (e == null)
             {
                 Config.inst.setPlayerPrefabs(ppIndex.id, id);
-                Config.inst.setPlayerPrefabs(ppIndex.password, password);
+                Config.inst.setPlayerPrefabs(ppIndex.password, string.Empty);
                 Config.inst.setPlayerPrefabs(ppIndex.playerName, playername);
                 Config.inst.setPlayerPrefabs(ppIndex.record, -1);
                 onBackLogin();
+                m_textInput[(int)boxIndex.password + 3].text = password;
             }
             else
             {

@@ -349,7 +349,7 @@ public class CMainNetwork : NetworkBehaviour
             _pos.y -= (_pos.y - _y) * 2;
         else
             _pos.x -= (_pos.x - _x) * 2;
-        _bullet.rotation = Quaternion.Euler(0, 0, GetDegree(_pos, _bulletAttack.position) - (m_attackDirection == bulletState.left ? 180 : 0));
+        _bulletAttack.rotation = Quaternion.Euler(0, 0, GetDegree(_pos, _bulletAttack.position) - (m_attackDirection == bulletState.left ? 180 : 0));
     }
 
     public void RecvGameStart()
