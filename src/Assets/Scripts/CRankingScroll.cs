@@ -12,14 +12,14 @@ public class CRankingScroll : MonoBehaviour
     [SerializeField] Text m_textWarning;
     [SerializeField] Text m_textListIndex;
 
-    CRankerInfo[] m_arrRankerInfo = new CRankerInfo[50];
+    CRankerInfo[] m_arrRankerInfo = new CRankerInfo[(int)consts.rankerMax];
     int m_prevPoint = -1;
     int m_prevRanking = -1;
     bool m_isListPoint = true;
     public bool _isListPoint { get { return m_isListPoint; } }
 
     void Start() {
-        for (int i = 0; i < 50; i++) {
+        for (int i = 0; i < (int)consts.rankerMax; i++) {
             GameObject tempUI = Instantiate(prefabUserInfo, parent);
             m_arrRankerInfo[i] = tempUI.GetComponent<CRankerInfo>();
             m_arrRankerInfo[i].gameObject.SetActive(false);
@@ -70,7 +70,7 @@ public class CRankingScroll : MonoBehaviour
         m_prevRanking = ranking;
     }
     public void addRankerEnd(int _index) {
-        for (int i = _index; i < 50; i++) {
+        for (int i = _index; i < (int)consts.rankerMax; i++) {
             if (!m_arrRankerInfo[i].gameObject.activeSelf)
                 break;
             m_arrRankerInfo[i].gameObject.SetActive(false);

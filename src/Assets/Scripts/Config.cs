@@ -189,13 +189,13 @@ public class Config : MonoBehaviour
         query = new NCMBQuery<NCMBObject>(nsIndex.PlayerData.ToString());
         query.WhereEqualTo(nsIndex.VersionIndex.ToString(), _versionIndex);
         query.AddDescendingOrder(m_cRankingScroll._isListPoint ? nsIndex.Point.ToString() : nsIndex.Record.ToString());
-        query.Limit = 50;
+        query.Limit = (int)consts.rankerMax;
         query.FindAsync((List<NCMBObject> list, NCMBException e) =>
         {
             if (e == null) {
                 m_cRankingScroll.m_textLoading.gameObject.SetActive(false);
                 for (int i = 0; i < list.Count; i++) {
-                    if (i == 50)
+                    if (i == (int)consts.rankerMax)
                         break;
                     
                     m_cRankingScroll.addRanker(i, list[i][nsIndex.PlayerName.ToString()].ToString(),

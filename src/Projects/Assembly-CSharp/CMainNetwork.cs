@@ -50,7 +50,7 @@ public class CMainNetwork : NetworkBehaviour
     private void Awake()
     {
         m_curGameState = gameState.max;
-        m_cTutorial._isTutorial = new bool[1];
+        m_cTutorial._isTutorial = new bool[(int)ttIndex.max];
         Application.targetFrameRate = 60;
         QualitySettings.vSyncCount = 0;
         QualitySettings.pixelLightCount = 0;
@@ -63,7 +63,7 @@ public class CMainNetwork : NetworkBehaviour
         m_curBulletState = (bulletState)Random.Range(0, 4);
         Vector3 _pos = (Vector3)m_rtBullet[(int)m_curBulletState].anchoredPosition;
         m_curBulletState = bulletState.right;
-        for (int _i = 0; _i < 5; _i++)
+        for (int _i = 0; _i < (int)bulletState.max; _i++)
         {
             if (m_curBulletState != (bulletState)_i)
                 m_rtBullet[_i].gameObject.SetActive(false);
@@ -108,8 +108,8 @@ public class CMainNetwork : NetworkBehaviour
 
     public void mainLogin()
     {
-        for (int _i = 0; _i < 1; _i++)
-            m_cTutorial._isTutorial[_i] = PlayerPrefs.GetInt(((ppIndex)(7 + _i)).ToString()) == 0 ? false : true;
+        for (int _i = 0; _i < (int)ttIndex.max; _i++)
+            m_cTutorial._isTutorial[_i] = PlayerPrefs.GetInt((ppIndex.ttTouchDrag + _i).ToString()) == 0 ? false : true;
         SetGameState(gameState.wait);
     }
 
@@ -462,7 +462,7 @@ public class CMainNetwork : NetworkBehaviour
     }
 
     private RectTransform _bullet { get { return m_rtBullet[(int)m_curBulletState]; } }
-    private RectTransform _bulletAttack { get { return m_rtBullet[4]; } }
+    private RectTransform _bulletAttack { get { return m_rtBullet[(int)bulletState.attack]; } }
 
     public bool _isWait { get { return m_curGameState == gameState.wait; } }
 
