@@ -97,8 +97,8 @@ public class CAuthing : MonoBehaviour
 
         if (Config.inst.m_isServerConnect)
         {
-            string id = PlayerPrefs.GetString(ppIndex.id.ToString()).ToString();
-            string pw = PlayerPrefs.GetString(ppIndex.password.ToString()).ToString();
+            string id = PlayerPrefs.GetString(ppIndex.id.ToString());
+            string pw = PlayerPrefs.GetString(ppIndex.password.ToString());
 
             if (id.Length > 0)
             {
@@ -260,7 +260,7 @@ public class CAuthing : MonoBehaviour
         NCMBUser user = new NCMBUser();
         user.UserName = id;
         user.Password = password;
-        user.Email = id.ToString() + "@aaa.com";
+        user.Email = id + "@aaa.com";
         user.Add(nsIndex.PlayerName.ToString(), playername);
         user.Add(nsIndex.GiftCode.ToString(), string.Empty);
         user.Add(nsIndex.Record.ToString(), -1);

@@ -18,7 +18,6 @@ public class CTelvivanBox : MonoBehaviour
 
     public void Start() {
         m_objBox.SetActive(false);
-        m_arrIndex = new int[10];
         m_arrIndex = new int[m_strUserName.Length];
         m_arrHistory = new int[m_strUserName.Length][];
         for (int i = 0; i < m_strUserName.Length; i++) {

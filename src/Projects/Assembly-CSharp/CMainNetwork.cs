@@ -61,7 +61,6 @@ public class CMainNetwork : NetworkBehaviour
     private void Start()
     {
         m_curBulletState = (bulletState)Random.Range(0, 4);
-        Vector3 _pos = (Vector3)m_rtBullet[(int)m_curBulletState].anchoredPosition;
         m_curBulletState = bulletState.right;
         for (int _i = 0; _i < (int)bulletState.max; _i++)
         {
@@ -391,7 +390,7 @@ public class CMainNetwork : NetworkBehaviour
 
     private void SetPlayerPositionInArea()
     {
-        Vector3 _pos = (Vector3)m_cPlayer.recttransform.anchoredPosition;
+        Vector3 _pos = m_cPlayer.recttransform.anchoredPosition;
         bool _isRevise = false;
         if (_pos.y + m_cPlayer.recttransform.rect.yMax > m_rtArea.rect.yMax)
         {
@@ -414,7 +413,7 @@ public class CMainNetwork : NetworkBehaviour
             _isRevise = true;
         }
         if (_isRevise)
-            m_cPlayer.recttransform.anchoredPosition = (Vector2)_pos;
+            m_cPlayer.recttransform.anchoredPosition = _pos;
     }
 
     public void SetSlowEnd()
@@ -428,7 +427,7 @@ public class CMainNetwork : NetworkBehaviour
         if (m_cPlayer != null)
         {
             Vector2 _value = (Input.touchCount > 0) ? Input.GetTouch(0).position : (Vector2)Input.mousePosition;
-            m_rtMousePointer.position = (Vector3)(_value - m_dist);
+            m_rtMousePointer.position = _value - m_dist;
             if (m_cPlayer._isSlow == -1)
                 m_cPlayer.recttransform.anchoredPosition = m_rtMousePointer.anchoredPosition;
             else
@@ -468,8 +467,7 @@ public class CMainNetwork : NetworkBehaviour
 
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
-        bool _isSuccess = false;
-        return _isSuccess;
+        return false;
     }
     public override void OnDeserialize(NetworkReader reader, bool initialState)
     {
