@@ -32,7 +32,7 @@ public class CTutorial : MonoBehaviour
         {
             case ttIndex.touchdrag:
             Config.inst.m_cMain.PointerDown();
-            Config.inst.setPlayerPrefabs(ppIndex.ttTouchDrag + _index, 1);
+            Config.inst.setPlayerPrefs(ppIndex.ttTouchDrag + _index, 1);
             m_isTutorial[_index] = true;
             break;
         }

@@ -132,14 +132,14 @@ public class CAuthing : MonoBehaviour
         int nSetIndex = _curauthIndex == authIndex.auth ? 0 : 3;
         if (_curBoxIndex != boxIndex.none)
         {
-            int nSetIndex2 = (int)_curBoxIndex + nSetIndex;
-            m_emptyText[nSetIndex2].SetActive(m_textInput[nSetIndex2].text.Length == 0 ? true : false);
-            if (m_textInput[nSetIndex2].text.Length > 0)
+            int nPrevIndex = (int)_curBoxIndex + nSetIndex;
+            m_emptyText[nPrevIndex].SetActive(m_textInput[nPrevIndex].text.Length == 0 ? true : false);
+            if (m_textInput[nPrevIndex].text.Length > 0)
             {
                 clr.a = 1;
-                m_textInput[nSetIndex2].color = clr;
+                m_textInput[nPrevIndex].color = clr;
             }
-            m_imageBg[nSetIndex2].color = m_btnColor[0];
+            m_imageBg[nPrevIndex].color = m_btnColor[0];
         }
 
         _curBoxIndex = index;
@@ -173,14 +173,14 @@ public class CAuthing : MonoBehaviour
             if (e == null)
             {
                 Config.inst.m_playerInfo.userName = _id;
-                Config.inst.setPlayerPrefabs(ppIndex.id, _id);
-                Config.inst.setPlayerPrefabs(ppIndex.password, string.Empty);
-                Config.inst.setPlayerPrefabs(ppIndex.playerName, NCMBUser.CurrentUser[nsIndex.PlayerName.ToString()].ToString());
+                Config.inst.setPlayerPrefs(ppIndex.id, _id);
+                Config.inst.setPlayerPrefs(ppIndex.password, string.Empty);
+                Config.inst.setPlayerPrefs(ppIndex.playerName, NCMBUser.CurrentUser[nsIndex.PlayerName.ToString()].ToString());
 
                 int version = int.Parse(NCMBUser.CurrentUser[nsIndex.VersionIndex.ToString()].ToString());
                 if (version == Config.inst._versionIndex)
                 {
-                    Config.inst.setPlayerPrefabs(ppIndex.record, int.Parse(NCMBUser.CurrentUser[nsIndex.Record.ToString()].ToString()));
+                    Config.inst.setPlayerPrefs(ppIndex.record, int.Parse(NCMBUser.CurrentUser[nsIndex.Record.ToString()].ToString()));
                     ArrayList scoreHistory = (ArrayList)NCMBUser.CurrentUser[nsIndex.History.ToString()];
                     for (int nCount = 0; nCount < 10; nCount++)
                     {
@@ -193,7 +193,7 @@ public class CAuthing : MonoBehaviour
                     NCMBUser.CurrentUser[nsIndex.VersionIndex.ToString()] = Config.inst._versionIndex;
                     NCMBUser.CurrentUser[nsIndex.Record.ToString()] = -1;
                     NCMBUser.CurrentUser.Save();
-                    Config.inst.setPlayerPrefabs(ppIndex.record, -1);
+                    Config.inst.setPlayerPrefs(ppIndex.record, -1);
                 }
 
                 onSelectBox((int)boxIndex.none);
@@ -270,10 +270,10 @@ public class CAuthing : MonoBehaviour
         {
             if (e == null)
             {
-                Config.inst.setPlayerPrefabs(ppIndex.id, id);
-                Config.inst.setPlayerPrefabs(ppIndex.password, string.Empty);
-                Config.inst.setPlayerPrefabs(ppIndex.playerName, playername);
-                Config.inst.setPlayerPrefabs(ppIndex.record, -1);
+                Config.inst.setPlayerPrefs(ppIndex.id, id);
+                Config.inst.setPlayerPrefs(ppIndex.password, string.Empty);
+                Config.inst.setPlayerPrefs(ppIndex.playerName, playername);
+                Config.inst.setPlayerPrefs(ppIndex.record, -1);
                 onBackLogin();
                 m_textInput[(int)boxIndex.password + 3].text = password;
             }
@@ -334,7 +334,7 @@ public class CAuthing : MonoBehaviour
 
         string prevName = Config.inst.m_playerInfo.playerName;
         Config.inst.SetPlayerName(m_textNicknameChange.text);
-        Config.inst.setPlayerPrefabs(ppIndex.playerName, m_textNicknameChange.text);
+        Config.inst.setPlayerPrefs(ppIndex.playerName, m_textNicknameChange.text);
         if (!Config.inst.m_isDev && Config.inst.m_isServerConnect)
         {
             NCMBUser.CurrentUser[nsIndex.PlayerName.ToString()] = m_textNicknameChange.text;

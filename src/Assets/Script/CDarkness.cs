@@ -13,8 +13,8 @@ public class CDarkness : MonoBehaviour
 
     int m_nTimer;
     float m_fAlpha;
-    Color clr = new Color(0, 0, 0, 1);
-    Color clr2 = new Color(1, 1, 1, 1);
+    Color m_clrBg = new Color(0, 0, 0, 1);
+    Color m_clrDarkness = new Color(1, 1, 1, 1);
 
     private void OnEnable()
     {
@@ -33,18 +33,18 @@ public class CDarkness : MonoBehaviour
     {
         while (m_fAlpha <= 1f)
         {
-            clr.a = m_fAlpha;
-            clr2.a = m_fAlpha;
-            m_imgBg.color = clr;
-            m_imgDarkness.color = clr2;
+            m_clrBg.a = m_fAlpha;
+            m_clrDarkness.a = m_fAlpha;
+            m_imgBg.color = m_clrBg;
+            m_imgDarkness.color = m_clrDarkness;
             yield return 0;
             m_fAlpha += 0.1f;
         }
-        clr.a = 1;
-        clr2.a = 1;
+        m_clrBg.a = 1;
+        m_clrDarkness.a = 1;
         m_fAlpha = 1;
-        m_imgBg.color = clr;
-        m_imgDarkness.color = clr2;
+        m_imgBg.color = m_clrBg;
+        m_imgDarkness.color = m_clrDarkness;
         StartCoroutine("Timer");
     }
 
@@ -52,10 +52,10 @@ public class CDarkness : MonoBehaviour
     {
         for (float ftime = m_fAlpha; ftime >= 0; ftime -= 0.1f)
         {
-            clr.a = ftime;
-            clr2.a = ftime;
-            m_imgBg.color = clr;
-            m_imgDarkness.color = clr2;
+            m_clrBg.a = ftime;
+            m_clrDarkness.a = ftime;
+            m_imgBg.color = m_clrBg;
+            m_imgDarkness.color = m_clrDarkness;
             yield return 0;
         }
         Config.inst._itemRegen.SetShowDarkness(false);

@@ -25,7 +25,7 @@ public class CItemRegen : MonoBehaviour
     bool m_isItemShowDark;
 
     IEnumerator m_ieRegenItem;
-    int[] m_r = new int[5] { 0, 1, 2, 3, 4 };
+    int[] m_arrItemIndex = new int[5] { 0, 1, 2, 3, 4 };
     int m_prevItemIndex = -1;
 
     private void Awake()
@@ -101,9 +101,9 @@ public class CItemRegen : MonoBehaviour
 
     public void sendRegenItem()
     {
-        int nIndex = UnityEngine.Random.Range(0, m_r.Length);
-        float x = UnityEngine.Random.Range(Config.inst.m_rtArea.rect.xMin + m_spawnItem[m_r[nIndex]].GetComponent<RectTransform>().rect.xMax + 20, Config.inst.m_rtArea.rect.xMax - m_spawnItem[m_r[nIndex]].GetComponent<RectTransform>().rect.xMax - 20);
-        float y = UnityEngine.Random.Range(Config.inst.m_rtArea.rect.yMin + m_spawnItem[m_r[nIndex]].GetComponent<RectTransform>().rect.yMax + 20, Config.inst.m_rtArea.rect.yMax - m_spawnItem[m_r[nIndex]].GetComponent<RectTransform>().rect.yMax - 20);
+        int nIndex = UnityEngine.Random.Range(0, m_arrItemIndex.Length);
+        float x = UnityEngine.Random.Range(Config.inst.m_rtArea.rect.xMin + m_spawnItem[m_arrItemIndex[nIndex]].GetComponent<RectTransform>().rect.xMax + 20, Config.inst.m_rtArea.rect.xMax - m_spawnItem[m_arrItemIndex[nIndex]].GetComponent<RectTransform>().rect.xMax - 20);
+        float y = UnityEngine.Random.Range(Config.inst.m_rtArea.rect.yMin + m_spawnItem[m_arrItemIndex[nIndex]].GetComponent<RectTransform>().rect.yMax + 20, Config.inst.m_rtArea.rect.yMax - m_spawnItem[m_arrItemIndex[nIndex]].GetComponent<RectTransform>().rect.yMax - 20);
         RecvRegenItem(nIndex, x, y);
     }
 
@@ -120,7 +120,7 @@ public class CItemRegen : MonoBehaviour
 
     public void RecvRegenItem(int _itemIndex, float _x, float _y)
     {
-        int nIndex = m_r[_itemIndex];
+        int nIndex = m_arrItemIndex[_itemIndex];
         if (nIndex != (int)itemIndex.slow && m_prevItemIndex == nIndex)
         {
             nIndex = (int)itemIndex.slow;

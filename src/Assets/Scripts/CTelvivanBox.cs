@@ -69,9 +69,9 @@ public class CTelvivanBox : MonoBehaviour
          m_prevUserIndex = nUserIndex;
         for (int i = 0; i < m_arrIndex.Length; i++) {
             int tempIndex = Random.Range(0, m_arrIndex.Length);
-            int tt = m_arrIndex[i];
+            int nTemp = m_arrIndex[i];
             m_arrIndex[i] = m_arrIndex[tempIndex];
-            m_arrIndex[tempIndex] = tt;
+            m_arrIndex[tempIndex] = nTemp;
         }
         string userName = m_strUserName[nUserIndex];
         int nCount = Random.Range(0, arrCount.Length);

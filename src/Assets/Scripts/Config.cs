@@ -115,7 +115,7 @@ public class Config : MonoBehaviour
             return;
 
         if (m_playerInfo.score > m_playerInfo.record) {
-            setPlayerPrefabs(ppIndex.record, m_playerInfo.score);
+            setPlayerPrefs(ppIndex.record, m_playerInfo.score);
             m_playerInfo.record = m_playerInfo.score;
         }
 
@@ -213,7 +213,7 @@ public class Config : MonoBehaviour
 
     public void onButtonMute() {
         m_isMute = !m_isMute;
-        setPlayerPrefabs(ppIndex.mute, m_isMute ? 1 : 0);
+        setPlayerPrefs(ppIndex.mute, m_isMute ? 1 : 0);
         m_btnMute.image.sprite = m_sprMute[m_isMute ? 1 : 0];
         soundPlayBgm(!m_isMute);
     }
@@ -260,7 +260,7 @@ public class Config : MonoBehaviour
             m_textRecord.text = string.Format("{0}({1})", m_playerInfo.point > 0 ? m_playerInfo.point.ToString() : string.Empty, m_playerInfo.record);
     }
 
-    public void setPlayerPrefabs(ppIndex _ppindex, object _value) {
+    public void setPlayerPrefs(ppIndex _ppindex, object _value) {
         if (m_isDev)
             return;
 
@@ -276,7 +276,7 @@ public class Config : MonoBehaviour
 
     public void SetSkipAD() {
         m_strSkipDate = System.DateTime.Now.ToString();
-        setPlayerPrefabs(ppIndex.skipAD, m_strSkipDate);
+        setPlayerPrefs(ppIndex.skipAD, m_strSkipDate);
     }
 
     public bool SetShowAD() {
@@ -289,7 +289,7 @@ public class Config : MonoBehaviour
                 if ((dtNow - dtSkip).Days > 0) {
                     isShowAD = false;
                     m_strSkipDate = string.Empty;
-                    setPlayerPrefabs(ppIndex.skipAD, string.Empty);
+                    setPlayerPrefs(ppIndex.skipAD, string.Empty);
                 }
             }
 
@@ -297,14 +297,14 @@ public class Config : MonoBehaviour
                 if (Advertisement.IsReady("ads_video"))
                     Advertisement.Show("ads_video", m_showoptions);
         }
-        setPlayerPrefabs(ppIndex.playcount, m_nPlayCount);
+        setPlayerPrefs(ppIndex.playcount, m_nPlayCount);
         return isShowAD;
     }
 
     void OnAdsShowResultCallback(ShowResult _result) {
         if (_result == ShowResult.Finished) {
             m_nPlayCount = 0;
-            setPlayerPrefabs(ppIndex.playcount, m_nPlayCount);
+            setPlayerPrefs(ppIndex.playcount, m_nPlayCount);
         }
     }
 
