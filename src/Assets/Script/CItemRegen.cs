@@ -25,7 +25,7 @@ public class CItemRegen : MonoBehaviour
     bool m_isItemShowDark;
 
     IEnumerator m_ieRegenItem;
-    int[] m_arrItemIndex = new int[5] { 0, 1, 2, 3, 4 };
+    int[] m_arrItemIndex = new int[(int)itemIndex.max] { 0, 1, 2, 3, 4 };
     int m_prevItemIndex = -1;
 
     private void Awake()
