@@ -60,7 +60,6 @@ public class CMainNetwork : NetworkBehaviour
 
     private void Start()
     {
-        m_curBulletState = (bulletState)Random.Range(0, 4);
         m_curBulletState = bulletState.right;
         for (int _i = 0; _i < (int)bulletState.max; _i++)
         {
